@@ -1,0 +1,7 @@
+namespace MellaFen.Promotion.Pro.Models
+{
+    public class PromotionAffect
+    {
+        public bool HasMember { get; set; }
+    }
+}
