@@ -395,10 +395,12 @@ namespace MellaFen.Promotion.Pro
                     {
                         var newSale = (T)sale.Clone();
                         newSale.Qty = 1;//把NS拆开成NZ,方便查找 sale.Qty修改成1
+                        ComputeFilished(newSale, false);
                         lstSale.Insert(++i, newSale);
                     }
                     // The original is reduced last, since the loop bound above reads sale.Qty.
                     sale.Qty = 1;
+                    ComputeFilished(sale, false);
                 }
             }
         }

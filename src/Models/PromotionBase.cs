@@ -50,9 +50,8 @@ namespace MellaFen.Promotion.Pro.Models
                 sale.DiscountType = _discountType;
                 sale.DiscountSheetNo = sheetNo;
             }
-            // The amount is not recalculated here. The roll-back overload or the caller sets
-            // Amount.
             sale.Price = price;
+            sale.Amount = System.Math.Round(sale.Price * sale.Qty, 2);
         }
 
         public static void ComputeFilished<T>(T sale, bool roolBack)
