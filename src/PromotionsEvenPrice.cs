@@ -102,7 +102,7 @@ namespace MellaFen.Promotion.Pro
             decimal evenQty = evenItems.Sum(n => n.Qty);
             decimal othersQty = otherItems.Sum(n => n.Qty);
             // The discounted units must never exceed the full-price units. The excess is taken off
-            // the first discounted line, and one full-price unit is added as a clone of a
+            // the first discounted line and added back at full price as a clone of a
             // non-discounted line.
             if (evenQty > othersQty)
             {
@@ -119,7 +119,7 @@ namespace MellaFen.Promotion.Pro
                 }
 
                 evenItem.Amount = evenItem.Qty * evenItem.Price;
-                otherItem.Qty = 1;
+                otherItem.Qty = evenQty - othersQty;
                 otherItem.Amount = otherItem.Qty * otherItem.Price;
                 lstSale.Add(otherItem);
             }

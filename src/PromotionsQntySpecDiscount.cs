@@ -89,11 +89,11 @@ namespace MellaFen.Promotion.Pro
                 }
                 foreach (var sale in lstSale)
                 {
-                    if (PromotionParams.Current.IsPromotionQtyNsNz)
+                    if (PromotionParams.Current.IsPromotionQtyNsNz && sale.AllowPromotion)
                     {
-                        // nIndex is 1-based and counts list positions, including lines that do not
-                        // allow promotion. With SatisfyLimit 3, the first two positions are
-                        // skipped and the third onward are discounted.
+                        // nIndex is 1-based and counts the lines that allow promotion. With
+                        // SatisfyLimit 3, the first two are skipped and the third onward are
+                        // discounted.
                         if (nIndex++ < planA.SatisfyLimit)
                         {
                             continue;
@@ -278,9 +278,8 @@ namespace MellaFen.Promotion.Pro
             {
                 return false;
             }
-            // The item quantity sums every line of this item, including ones that do not allow
-            // promotion, unlike the other scopes.
-            saleQty = lstSale.Where(f => f.ItemId == currentSale.ItemId).Sum(f => f.Qty);
+            // As in the other scopes, the item quantity sums only lines that allow promotion.
+            saleQty = lstSale.Where(f => f.AllowPromotion && f.ItemId == currentSale.ItemId).Sum(f => f.Qty);
             foreach (var hasComputedPlanI in lstPlan.Where(f => lstSale.Any(g =>
             {
                 if (g.DiscountType == this._discountType || g.DiscountType1 == this._discountType)
@@ -325,9 +324,7 @@ namespace MellaFen.Promotion.Pro
                 }
                 foreach (var sale in lstSale)
                 {
-                    // The single-item loop does not check AllowPromotion, so any line of this item
-                    // past the threshold can be discounted.
-                    if (sale.ItemId == planD.ItemId)
+                    if (sale.AllowPromotion && sale.ItemId == planD.ItemId)
                     {
                         if (PromotionParams.Current.IsPromotionQtyNsNz)
                         {
@@ -390,7 +387,7 @@ namespace MellaFen.Promotion.Pro
                     }
                     // A line of Qty N becomes N lines of Qty 1: N−1 clones are inserted right
                     // after it, keeping their order. A fractional Qty, such as 2.5, yields two
-                    // clones plus the original, so the total quantity changes.
+                    // clones, and the original keeps the 0.5 left over.
                     for (int j = 0; j < sale.Qty - 1; j++)//>1 的切分
                     {
                         var newSale = (T)sale.Clone();
@@ -399,7 +396,7 @@ namespace MellaFen.Promotion.Pro
                         lstSale.Insert(++i, newSale);
                     }
                     // The original is reduced last, since the loop bound above reads sale.Qty.
-                    sale.Qty = 1;
+                    sale.Qty = sale.Qty - Math.Ceiling(sale.Qty) + 1;
                     ComputeFilished(sale, false);
                 }
             }

@@ -28,10 +28,10 @@ namespace MellaFen.Promotion.Pro
             // with the highest Id is kept.
             var lstPlan = ExcludeBeforePlan(lstPlanAll.Where(f => f.ModeType == _discountType), f => new { f.ItemId, f.CategoryId, f.BrandId, f.ModeType, f.RangeFlag, f.MemberCategoryId, f.SatisfyLimit });
 
-            // The threshold is checked against the total quantity of this item across all lines,
-            // not just the current line. Example: lines of 2 and 3 make a total of 5, which meets
-            // a threshold of 5.
-            var saleQty = lstSale.Where(f => f.ItemId == currentSale.ItemId).Sum(f => f.Qty);
+            // The threshold is checked against the total quantity of this item across all lines
+            // that allow promotion, not just the current line. Example: lines of 2 and 3 make a
+            // total of 5, which meets a threshold of 5.
+            var saleQty = lstSale.Where(f => f.AllowPromotion && f.ItemId == currentSale.ItemId).Sum(f => f.Qty);
             if (saleQty <= 0)
             {
                 return false;
@@ -74,9 +74,10 @@ namespace MellaFen.Promotion.Pro
 
             if (specPrice > 0 && plan != null)
             {
-                foreach (var f in lstSale.Where(f => f.ItemId == currentSale.ItemId))
+                foreach (var f in lstSale.Where(f => f.AllowPromotion && f.ItemId == currentSale.ItemId))
                 {
-                    // A line already priced at or below the special price keeps its price.
+                    // A line already priced at or below the special price, or one that does not
+                    // allow promotion, keeps its price.
                     if (f.Price > specPrice)
                     {
                         ComputeFilished(f, plan.SpecialPrice, plan.SheetNo);

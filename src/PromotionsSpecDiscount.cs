@@ -58,7 +58,8 @@ namespace MellaFen.Promotion.Pro
             // are left for their own call.
             var brandDiscountPlans = lstPlan.Where(f => f.RangeFlag == PromotionSheetRangeFlag.Brand
                 && f.ModeType == _discountType
-                && f.BrandId == currentSale.BrandId);
+                && f.BrandId == currentSale.BrandId
+                && f.WelfareValue > 0);
             if (brandDiscountPlans.Any())
             {
                 maxDiscountRate = brandDiscountPlans.Min(f => f.WelfareValue);
@@ -88,7 +89,8 @@ namespace MellaFen.Promotion.Pro
                 && f.ModeType == _discountType
                 && !string.IsNullOrEmpty(f.CategoryCode)
                 && !string.IsNullOrEmpty(currentSale.CategoryCode)
-                && (currentSale.CategoryCode.StartsWith(f.CategoryCode)));
+                && (currentSale.CategoryCode.StartsWith(f.CategoryCode))
+                && f.WelfareValue > 0);
             if (categoryDiscountPlans.Any())
             {
                 // The longest matching category prefix wins, so the most specific category's plans
@@ -136,11 +138,9 @@ namespace MellaFen.Promotion.Pro
                 var discountPlan = currItemDiscountPlans.FirstOrDefault(f => f.WelfareValue == maxDiscountRate);
                 if (discountPlan != null)
                 {
-                    // This loop, unlike the passes above, does not check AllowPromotion on each
-                    // line. Only currentSale's flag was tested.
                     foreach (var currSale in lstSale)
                     {
-                        if (currSale.ItemId != currentSale.ItemId)
+                        if (!currSale.AllowPromotion || currSale.ItemId != currentSale.ItemId)
                             continue;
                         vSaleDiscountRate = currSale.OriginalPrice * (discountPlan.WelfareValue / 100m);
                         if (vSaleDiscountRate < currSale.Price)

@@ -83,6 +83,9 @@ namespace MellaFen.Promotion.Pro
                 if (minPrice > 0 && currentPlan != null)
                 {
                     acceptPrice = minPrice;
+                    // A plan within its limits was found, so the excess of plans skipped above
+                    // no longer applies.
+                    outOfSaleLimitedQty = outOfMemberLimitedQty = 0;
                 }
 
                 var outOfSale = (outOfSaleLimitedQty > 0 && currentSale.Qty > outOfSaleLimitedQty) || (outOfMemberLimitedQty > 0 && currentSale.Qty > outOfMemberLimitedQty);

@@ -57,6 +57,22 @@ namespace MellaFen.Promotion.Pro.Tests
         }
 
         [Fact]
+        public void SpecPrice_PlanOverItsLimitLeavesTheOtherPlanWhole()
+        {
+            var lstPlan = new List<PromotionWorking> { ItemPlan(PosDiscountType.SpecPrice, 5), ItemPlan(PosDiscountType.SpecPrice, 8) };
+            lstPlan[0].SaleLimited = 2;
+            lstPlan[1].Id = 2;
+            lstPlan[1].SheetNo = "P2";
+            lstPlan[1].MemberCategoryId = 1;
+            foreach (var qty in new[] { 1, 1, 1, 2 })
+            {
+                Enter(lstPlan, new Sale(1, 10, qty));
+            }
+
+            Assert.Equal(new[] { "1 5", "1 5", "1 8", "2 8" }, _lstSale.Select(f => string.Format("{0:0.##} {1:0.##}", f.Qty, f.Price)));
+        }
+
+        [Fact]
         public void QntySpecPrice_AppliesAtThresholdAndRollsBackBelowIt()
         {
             var plan = ItemPlan(PosDiscountType.QntySpecPrice, 7);
@@ -74,6 +90,20 @@ namespace MellaFen.Promotion.Pro.Tests
             Assert.All(_lstSale, f => Assert.Equal(new object[] { 10m, 10m, PosDiscountType.Default }, new object[] { f.Price, f.Amount, f.DiscountType }));
         }
 
+        [Theory]
+        [InlineData(PosDiscountType.QntySpecPrice, 7)]
+        [InlineData(PosDiscountType.QuantityTime, 8)]
+        public void QuantityPlans_LineThatForbidsPromotionKeepsItsPrice(PosDiscountType modeType, int price)
+        {
+            var plan = ItemPlan(modeType, 7);
+            plan.SatisfyLimit = 3;
+            plan.WelfareValue = 80;
+            Enter(new List<PromotionWorking> { plan }, new Sale(1, 10, 1) { AllowPromotion = false });
+            Enter(new List<PromotionWorking> { plan }, new Sale(1, 10, 3));
+
+            Assert.Equal(new[] { 10m, price }, _lstSale.Select(f => f.Price));
+        }
+
         [Fact]
         public void EvenPrice_SplitsSecondUnitOntoItsOwnLine()
         {
@@ -81,6 +111,11 @@ namespace MellaFen.Promotion.Pro.Tests
             Enter(new List<PromotionWorking> { plan }, new Sale(1, 10, 2));
 
             Assert.Equal(new[] { "1 5 5", "1 10 10" }, _lstSale.Select(f => string.Format("{0:0.##} {1:0.##} {2:0.##}", f.Qty, f.Price, f.Amount)));
+
+            // The cashier raises the discounted line to 3: the 2 units over the full-price ones go back at full price.
+            _lstSale[0].Qty = 3;
+            PromotionFactory.MachiningAfterPLU(new List<PromotionWorking> { plan }, _lstSale, _lstSale[0], new PromotionAffect());
+            Assert.Equal(new[] { "1 5 5", "1 10 10", "2 10 20" }, _lstSale.Select(f => string.Format("{0:0.##} {1:0.##} {2:0.##}", f.Qty, f.Price, f.Amount)));
         }
 
         [Fact]
@@ -92,14 +127,18 @@ namespace MellaFen.Promotion.Pro.Tests
                 new PromotionWorking { Id = 2, SheetNo = "B", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Brand, BrandId = 7, WelfareValue = 80 },
                 new PromotionWorking { Id = 3, SheetNo = "C1", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Category, CategoryCode = "01", WelfareValue = 70 },
                 new PromotionWorking { Id = 4, SheetNo = "C2", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Category, CategoryCode = "0102", WelfareValue = 60 },
-                new PromotionWorking { Id = 5, SheetNo = "I", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Single, ItemId = 3, WelfareValue = 50 }
+                new PromotionWorking { Id = 5, SheetNo = "I", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Single, ItemId = 3, WelfareValue = 50 },
+                // Plans with no percentage set take no part.
+                new PromotionWorking { Id = 6, SheetNo = "B0", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Brand, BrandId = 7, MemberCategoryId = 1 },
+                new PromotionWorking { Id = 7, SheetNo = "C0", ModeType = PosDiscountType.Discount, RangeFlag = PromotionSheetRangeFlag.Category, CategoryCode = "0102", MemberCategoryId = 1 }
             };
             Enter(lstPlan, new Sale(1, 100, 2) { BrandId = 7, CategoryCode = "09" });
             Enter(lstPlan, new Sale(2, 100, 1) { BrandId = 8, CategoryCode = "0102" });
+            Enter(lstPlan, new Sale(3, 100, 1) { AllowPromotion = false });
             Enter(lstPlan, new Sale(3, 100, 1) { BrandId = 9, CategoryCode = "09" });
             Enter(lstPlan, new Sale(4, 100, 1) { AllowPromotion = false });
 
-            Assert.Equal(new[] { 80m, 60m, 50m, 100m }, _lstSale.Select(f => f.Price));
+            Assert.Equal(new[] { 80m, 60m, 100m, 50m, 100m }, _lstSale.Select(f => f.Price));
             Assert.Equal(160m, _lstSale[0].Amount);
         }
 
@@ -134,16 +173,23 @@ namespace MellaFen.Promotion.Pro.Tests
             Assert.Equal(new[] { 9m, 7m, 7m }, _lstSale.Select(f => f.Price));
         }
 
-        [Fact]
-        public void QntySpecDiscount_SplitIntoUnitsKeepsFirstUnitsAtFullPrice()
+        [Theory]
+        [InlineData(PromotionSheetRangeFlag.Item, 3, false, "1 10 10|1 10 10|1 8 8")]
+        [InlineData(PromotionSheetRangeFlag.Item, 3.5, false, "0.5 10 5|1 10 10|1 8 8|1 8 8")]
+        [InlineData(PromotionSheetRangeFlag.AllItem, 3, true, "1 10 10|1 10 10|1 10 10|1 8 8")]
+        public void QntySpecDiscount_SplitIntoUnitsKeepsFirstUnitsAtFullPrice(PromotionSheetRangeFlag rangeFlag, double qty, bool lineForbiddingPromotionFirst, string lines)
         {
             PromotionParams.Current.IsPromotionQtyNsNz = true;
             try
             {
-                var lstPlan = new List<PromotionWorking> { new PromotionWorking { Id = 1, SheetNo = "Q", ModeType = PosDiscountType.QuantityTime, RangeFlag = PromotionSheetRangeFlag.Item, ItemId = 1, SatisfyLimit = 3, WelfareValue = 80 } };
-                Enter(lstPlan, new Sale(1, 10, 3));
+                var lstPlan = new List<PromotionWorking> { new PromotionWorking { Id = 1, SheetNo = "Q", ModeType = PosDiscountType.QuantityTime, RangeFlag = rangeFlag, ItemId = 1, SatisfyLimit = 3, WelfareValue = 80 } };
+                if (lineForbiddingPromotionFirst)
+                {
+                    Enter(lstPlan, new Sale(2, 10, 1) { AllowPromotion = false });
+                }
+                Enter(lstPlan, new Sale(1, 10, (decimal)qty));
 
-                Assert.Equal(new[] { "1 10 10", "1 10 10", "1 8 8" }, _lstSale.Select(f => string.Format("{0:0.##} {1:0.##} {2:0.##}", f.Qty, f.Price, f.Amount)));
+                Assert.Equal(lines, string.Join("|", _lstSale.Select(f => string.Format("{0:0.##} {1:0.##} {2:0.##}", f.Qty, f.Price, f.Amount))));
             }
             finally
             {
