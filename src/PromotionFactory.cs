@@ -9,7 +9,7 @@ namespace MellaFen.Promotion.Pro
 {
     public class PromotionFactory
     {
-        public static bool MachiningAfterPLU<T>(List<MellaFen.WebApi.Client.Common.Models.PromotionWorking> lstPlan, List<T> lstSale, T currentSale, PromotionAffect affect)
+        public static bool MachiningAfterPLU<T>(List<PromotionWorking> lstPlan, List<T> lstSale, T currentSale, PromotionAffect affect)
             where T : ISale
         {
             // Each PLU promotion type is created by reflection from the enum name in this
@@ -39,7 +39,7 @@ namespace MellaFen.Promotion.Pro
         /// <param name="lstSale"></param>
         /// <param name="promotionSelected"></param>
         /// <returns></returns>
-        public static bool MachiningBeforeAccount<T>(List<MellaFen.WebApi.Client.Common.Models.PromotionWorking> lstPlan, List<T> lstSale, MellaFen.Promotion.Pro.Models.IPromotionWorkingSelect promotionSelected)
+        public static bool MachiningBeforeAccount<T>(List<PromotionWorking> lstPlan, List<T> lstSale, IPromotionWorkingSelect promotionSelected)
             where T : ISale
         {
             var accPromotionTypes = EnumHelper.GetAllACCPromotions();
@@ -97,8 +97,8 @@ namespace MellaFen.Promotion.Pro
         /// <param name="promotionSelected"></param>
         /// <param name="lstSale"></param>
         /// <param name="costOverPlans"></param>
-        private static void ExcuteFuncSelectPromotion<T>(MellaFen.Promotion.Pro.Models.IPromotionWorkingSelect promotionSelected, List<T> lstSale, IEnumerable<PromotionCostOver<T>> costOverPlans)
-            where T : MellaFen.WebApi.Client.Common.Models.ISale
+        private static void ExcuteFuncSelectPromotion<T>(IPromotionWorkingSelect promotionSelected, List<T> lstSale, IEnumerable<PromotionCostOver<T>> costOverPlans)
+            where T : ISale
         {
             // Nothing is applied unless the dialog has a list, returns OK, and at least one plan
             // was selected.

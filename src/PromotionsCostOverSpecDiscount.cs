@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MellaFen.WebApi.Client.Common;
+using MellaFen.WebApi.Client.Common.Models;
 using MellaFen.Promotion.Pro.Models;
 
 namespace MellaFen.Promotion.Pro
@@ -24,7 +25,7 @@ namespace MellaFen.Promotion.Pro
         /// <param name="lstSale"></param>
         /// <param name="currentSale">当前商品</param>
         /// <param name="affect"></param>
-        public override bool Compute<T>(System.Collections.Generic.List<MellaFen.WebApi.Client.Common.Models.PromotionWorking> lstPlan, System.Collections.Generic.List<T> lstSale, T currentSale, MellaFen.Promotion.Pro.Models.PromotionAffect affect)
+        public override bool Compute<T>(List<PromotionWorking> lstPlan, List<T> lstSale, T currentSale, PromotionAffect affect)
         {
             // Never applies a discount. False reports nothing computed for any input.
             return false;

@@ -63,7 +63,7 @@ namespace MellaFen.Promotion.Pro
             {
                 hasSpecPrice = acceptPlans.Min(f => f.SpecialPrice);
             }
-            MellaFen.WebApi.Client.Common.Models.PromotionWorking plan = null;
+            PromotionWorking plan = null;
             if (hasSpecPrice.HasValue)
             {
                 specPrice = hasSpecPrice.Value;

@@ -31,7 +31,7 @@ namespace MellaFen.Promotion.Pro
             var plans = ExcludeBeforePlan(lstPlan.Where(f => f.RangeFlag == PromotionSheetRangeFlag.Item && f.ItemId == currentSale.ItemId && f.ModeType == _discountType && f.SpecialPrice > 0));
             if (plans.Any())
             {
-                MellaFen.WebApi.Client.Common.Models.PromotionWorking currentPlan = null;
+                PromotionWorking currentPlan = null;
                 var minPrice = 0m;
                 var outOfSaleLimitedQty = 0m;
                 var outOfMemberLimitedQty = 0m;
@@ -131,7 +131,7 @@ namespace MellaFen.Promotion.Pro
         }
 
         private void ComputeOutSale<T>(List<PromotionWorking> lstPlan, List<T> lstSale, T currentSale, PromotionAffect affect, decimal outOfSaleLimitedQty, decimal outOfMemberLimitedQty)
-            where T : MellaFen.WebApi.Client.Common.Models.ISale
+            where T : ISale
         {
             // The sale limit excess is used first, and the member excess only when there is no
             // sale limit excess.
