@@ -36,16 +36,15 @@ namespace MellaFen.Promotion.Pro
                 //01、构造单据添加赠送单据
                 foreach (PromotionGift gift in selectedGifts)
                 {
-                    T model = Activator.CreateInstance<T>();
-                    ISale giftSale = model.FromItem(gift, gift.Qty);
+                    ISale giftSale = Activator.CreateInstance<T>().FromItem(gift, gift.Qty);
                     if (giftSale != null)
                     {
                         giftSale.Qty = gift.Qty;
                         giftSale.GiftType = GiftType.RuleSend;
                         // Example: a WelfareValue of 30 spread over 3 gift units gives each gift
                         // line a price of 10.
-                        decimal discount = ((totalGiftQty > 0)
-                            ? (plan.WelfareValue / totalGiftQty) : 0) * 1;
+                        decimal discount = (totalGiftQty > 0)
+                            ? (plan.WelfareValue / totalGiftQty) : 0;
                         ComputeFilished(giftSale, discount, plan.SheetNo);
                         // This assumes lstSale holds at least one line, because gifts take their
                         // salesman from the first line.

@@ -23,7 +23,6 @@ namespace MellaFen.Promotion.Pro
 
         public override bool AccountCompute<T>(List<T> lstSale, PromotionCostOver<T> costOverPlan, List<PromotionGift> selectedGifts)
         {
-            decimal discountRate;
             var plan = costOverPlan.Plan;
             // A zero SatisfyLimit would divide by zero below, and a zero WelfareValue has nothing
             // to reduce.
@@ -79,7 +78,7 @@ namespace MellaFen.Promotion.Pro
             }
             // The reduction is turned into a price ratio against SaleAmount. For example, 60 off
             // 300 gives a ratio of 0.8.
-            discountRate = 1 - welfareValue / saleAmount;
+            decimal discountRate = 1 - welfareValue / saleAmount;
             // Nothing is applied if the reduction is bigger than SaleAmount, which gives a
             // negative ratio, or if the ratio is not below 1.
             if ((discountRate < 0 || discountRate >= 1))

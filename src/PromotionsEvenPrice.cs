@@ -31,13 +31,12 @@ namespace MellaFen.Promotion.Pro
                 return false;
             }
 
-            decimal evenPrice = 0;
-            evenPrice = lstEvenPrice.Min(f => f.SpecialPrice);
+            decimal evenPrice = lstEvenPrice.Min(f => f.SpecialPrice);
             var lstCurItem = lstSale.Where(f => f.ItemId == currentSale.ItemId);
             decimal totalQty = (lstCurItem.Any() ? lstCurItem.Sum(f => f.Qty) : 0M);
             // Total quantity is truncated to an integer before halving, so 3.5 units gives 3 / 2 =
             // 1 discounted unit.
-            decimal evenQtyLeft = (decimal)(((int)totalQty) / 2);
+            decimal evenQtyLeft = (int)totalQty / 2;
             if (totalQty <= 0)
             {
                 return false;
@@ -91,7 +90,7 @@ namespace MellaFen.Promotion.Pro
             }
             if (modelSub != null)
             {
-                PromotionBase.ComputeFilished(modelSub, false);
+                ComputeFilished(modelSub, false);
                 lstSale.Add(modelSub);
             }
 

@@ -29,7 +29,7 @@ namespace MellaFen.Promotion.Pro.Models
         {
             // The line is already discounted below its original price. This type is recorded in
             // the first or second discount slot, and the sheet number is appended.
-            if (sale.OriginalPrice > sale.Price && sale.DiscountType > 0)
+            if (sale.OriginalPrice > sale.Price && sale.DiscountType > PosDiscountType.Default)
             {
                 if (isComputeByOriginalPrice)
                 {
