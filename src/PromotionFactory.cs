@@ -21,10 +21,10 @@ namespace MellaFen.Promotion.Pro
             for (int i = 0; i < pluPromotionTypes.Length; i++)
             {
                 var promotionEnum = pluPromotionTypes[i];
-                var methodSpecPrice = currentAssembly.CreateInstance(string.Format("{0}.{1}", nameSpace, promotionEnum.ToString())) as IPLUPromotion;
+                var promotion = currentAssembly.CreateInstance(string.Format("{0}.{1}", nameSpace, promotionEnum.ToString())) as IPLUPromotion;
                 // A type that is missing or does not implement IPLUPromotion gives null here and
                 // throws.
-                methodSpecPrice.Compute(lstPlan, lstSale, currentSale, affect);
+                promotion.Compute(lstPlan, lstSale, currentSale, affect);
             }
 
             return true;
@@ -54,11 +54,11 @@ namespace MellaFen.Promotion.Pro
                 // The dialog is passed to the constructor only when that constructor has a
                 // parameter of type IPromotionWorkingSelect. Otherwise the default constructor is
                 // used.
-                var constructorInfos = promType.GetConstructors().FirstOrDefault();
+                var constructorInfo = promType.GetConstructors().FirstOrDefault();
 
                 //查询“活动选择列弹出框”
                 var objPromotionSelect = new List<object>() { };
-                foreach (var arg in constructorInfos.GetParameters())
+                foreach (var arg in constructorInfo.GetParameters())
                 {
                     if (arg.ParameterType.Equals(typeof(IPromotionWorkingSelect)))
                     {
@@ -66,12 +66,12 @@ namespace MellaFen.Promotion.Pro
                     }
                 }
 
-                var methodSpecPrice = (currentAssembly.CreateInstance(promName, false,
+                var promotion = (currentAssembly.CreateInstance(promName, false,
                    BindingFlags.Default, null, objPromotionSelect.Any() ? objPromotionSelect.ToArray() : null, null, null) as IACCPromotion);
                 // Types that do not implement IACCPromotion are skipped without error.
-                if (methodSpecPrice != null)
+                if (promotion != null)
                 {
-                    var costOverPlans = methodSpecPrice.AccountCompute(lstPlan, lstSale);
+                    var costOverPlans = promotion.AccountCompute(lstPlan, lstSale);
                     allCostOverPlans.AddRange(costOverPlans);
                 }
 

@@ -43,9 +43,9 @@ namespace MellaFen.Promotion.Pro
                         giftSale.GiftType = GiftType.RuleSend;
                         // Example: a WelfareValue of 30 spread over 3 gift units gives each gift
                         // line a price of 10.
-                        decimal discount = (totalGiftQty > 0)
+                        decimal giftPrice = (totalGiftQty > 0)
                             ? (plan.WelfareValue / totalGiftQty) : 0;
-                        ComputeFilished(giftSale, discount, plan.SheetNo);
+                        ComputeFilished(giftSale, giftPrice, plan.SheetNo);
                         // This assumes lstSale holds at least one line, because gifts take their
                         // salesman from the first line.
                         giftSale.SalesmanId = lstSale[0].SalesmanId;

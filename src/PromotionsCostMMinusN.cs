@@ -132,8 +132,8 @@ namespace MellaFen.Promotion.Pro
                 }
 
                 decimal amountBefore = sale.Amount;
-                decimal discount = sale.Price * discountRate;
-                ComputeFilished(sale, discount, plan.SheetNo, false);
+                decimal discountPrice = sale.Price * discountRate;
+                ComputeFilished(sale, discountPrice, plan.SheetNo, false);
                 decimal amountAfter = sale.Amount;
                 // The reduction actually achieved is measured from the change in Amount, so
                 // rounding inside ComputeFilished is captured.

@@ -30,7 +30,7 @@ namespace MellaFen.Promotion.Pro
             // Reused as the running quantity for each scope. Brand and category reset it before
             // summing, and the single-item section overwrites it.
             decimal saleQty = 0;
-            decimal paymentAmount = 0;
+            decimal discountPrice = 0;
 
             //清除无效促销计划
             var lstPlan = ExcludeBeforePlan(lstPlanAll
@@ -104,10 +104,10 @@ namespace MellaFen.Promotion.Pro
                         // WelfareValue is a percentage of the original price. With OriginalPrice
                         // 20 and WelfareValue 80, the payment is 16. The discount is applied only
                         // if it beats the current price.
-                        paymentAmount = sale.OriginalPrice * (planA.WelfareValue / 100);
-                        if (paymentAmount < sale.Price)
+                        discountPrice = sale.OriginalPrice * (planA.WelfareValue / 100);
+                        if (discountPrice < sale.Price)
                         {
-                            ComputeFilished(sale, paymentAmount, planA.SheetNo);
+                            ComputeFilished(sale, discountPrice, planA.SheetNo);
                         }
                     }
                 }
@@ -183,10 +183,10 @@ namespace MellaFen.Promotion.Pro
                                     continue;
                                 }
                             }
-                            paymentAmount = sale.OriginalPrice * (planB.WelfareValue / 100);
-                            if (paymentAmount < sale.Price)
+                            discountPrice = sale.OriginalPrice * (planB.WelfareValue / 100);
+                            if (discountPrice < sale.Price)
                             {
-                                ComputeFilished(sale, paymentAmount, planB.SheetNo);
+                                ComputeFilished(sale, discountPrice, planB.SheetNo);
                             }
                         }
                     }
@@ -260,10 +260,10 @@ namespace MellaFen.Promotion.Pro
                                     continue;
                                 }
                             }
-                            paymentAmount = sale.OriginalPrice * (planC.WelfareValue / 100);
-                            if (paymentAmount < sale.Price)
+                            discountPrice = sale.OriginalPrice * (planC.WelfareValue / 100);
+                            if (discountPrice < sale.Price)
                             {
-                                ComputeFilished(sale, paymentAmount, planC.SheetNo);
+                                ComputeFilished(sale, discountPrice, planC.SheetNo);
                             }
                         }
                     }
@@ -333,10 +333,10 @@ namespace MellaFen.Promotion.Pro
                                 continue;
                             }
                         }
-                        paymentAmount = sale.OriginalPrice * (planD.WelfareValue / 100);
-                        if (paymentAmount < sale.Price)
+                        discountPrice = sale.OriginalPrice * (planD.WelfareValue / 100);
+                        if (discountPrice < sale.Price)
                         {
-                            ComputeFilished(sale, paymentAmount, planD.SheetNo);
+                            ComputeFilished(sale, discountPrice, planD.SheetNo);
                         }
                     }
                 }

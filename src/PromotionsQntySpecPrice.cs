@@ -58,15 +58,15 @@ namespace MellaFen.Promotion.Pro
             var specPrice = 0m;
             // When several thresholds are met, the lowest special price wins.
             var acceptPlans = lstPlan.Where(f => f.RangeFlag == PromotionSheetRangeFlag.Item && f.ModeType == _discountType && f.ItemId == currentSale.ItemId && f.SatisfyLimit <= saleQty);
-            decimal? hasSpecPrice = null;
+            decimal? minSpecPrice = null;
             if (acceptPlans.Any())
             {
-                hasSpecPrice = acceptPlans.Min(f => f.SpecialPrice);
+                minSpecPrice = acceptPlans.Min(f => f.SpecialPrice);
             }
             PromotionWorking plan = null;
-            if (hasSpecPrice.HasValue)
+            if (minSpecPrice.HasValue)
             {
-                specPrice = hasSpecPrice.Value;
+                specPrice = minSpecPrice.Value;
                 // This picks the first plan that carries that lowest price, so its sheet number is
                 // the one recorded.
                 plan = lstPlan.FirstOrDefault(f => f.RangeFlag == PromotionSheetRangeFlag.Item && f.ModeType == _discountType && f.ItemId == currentSale.ItemId && f.SatisfyLimit <= saleQty && f.SpecialPrice == specPrice);

@@ -26,7 +26,7 @@ namespace MellaFen.Promotion.Pro
             // Plans that ExcludeBeforePlan filters out never reach any of the four passes below.
             var lstPlan = ExcludeBeforePlan(lstPlanAll.Where(f => (f.ModeType == _discountType)));
 
-            decimal vSaleDiscountRate = 0;
+            decimal discountPrice = 0;
             decimal? maxDiscountRate;
             var discountPlans = lstPlan.Where(f => (f.RangeFlag == PromotionSheetRangeFlag.All && f.ModeType == _discountType && f.WelfareValue > 0));
             if (discountPlans.Any())
@@ -37,18 +37,18 @@ namespace MellaFen.Promotion.Pro
                 var discountPlan = (maxDiscountRate.HasValue ? discountPlans.FirstOrDefault(f => (f.RangeFlag == PromotionSheetRangeFlag.All && f.WelfareValue == maxDiscountRate.Value)) : null);
                 if (discountPlan != null)
                 {
-                    foreach (var currSale in lstSale)
+                    foreach (var sale in lstSale)
                     {
-                        if (!currSale.AllowPromotion)
+                        if (!sale.AllowPromotion)
                             continue;
                         // Worked example: an original price of 50 with a WelfareValue of 80 gives
                         // 50 * 0.80 = 40.
-                        vSaleDiscountRate = currSale.OriginalPrice * (discountPlan.WelfareValue / 100m);
+                        discountPrice = sale.OriginalPrice * (discountPlan.WelfareValue / 100m);
                         // The price is only replaced when it gets lower, so an earlier and cheaper
                         // discount on the line is kept.
-                        if (vSaleDiscountRate < currSale.Price)
-                            ComputeFilished(currSale,
-                                        vSaleDiscountRate,
+                        if (discountPrice < sale.Price)
+                            ComputeFilished(sale,
+                                        discountPrice,
                                         discountPlan.SheetNo);
                     }
                 }
@@ -66,20 +66,20 @@ namespace MellaFen.Promotion.Pro
                 var discountPlan = (maxDiscountRate.HasValue ? brandDiscountPlans.FirstOrDefault(f => f.WelfareValue == maxDiscountRate.Value) : null);
                 if (discountPlan != null)
                 {
-                    foreach (var currSale in lstSale)
+                    foreach (var sale in lstSale)
                     {
-                        if (!currSale.AllowPromotion)
+                        if (!sale.AllowPromotion)
                             continue;
 
-                        if (currSale.BrandId != currentSale.BrandId)
+                        if (sale.BrandId != currentSale.BrandId)
                             continue;
 
                         // This uses maxDiscountRate, which equals discountPlan.WelfareValue
                         // because the plan was picked by that value.
-                        vSaleDiscountRate = currSale.OriginalPrice * (maxDiscountRate.Value / 100m);
-                        if (vSaleDiscountRate < currSale.Price)
-                            ComputeFilished(currSale,
-                                        vSaleDiscountRate,
+                        discountPrice = sale.OriginalPrice * (maxDiscountRate.Value / 100m);
+                        if (discountPrice < sale.Price)
+                            ComputeFilished(sale,
+                                        discountPrice,
                                         discountPlan.SheetNo);
                     }
                 }
@@ -103,20 +103,20 @@ namespace MellaFen.Promotion.Pro
                     && f.WelfareValue == maxDiscountRate.Value) : null);
                 if (discountPlan != null)
                 {
-                    foreach (var currSale in lstSale)
+                    foreach (var sale in lstSale)
                     {
-                        if (!currSale.AllowPromotion)
+                        if (!sale.AllowPromotion)
                             continue;
 
                         // Any line under the chosen prefix is discounted, not only lines in
                         // currentSale's exact category.
-                        if (string.IsNullOrEmpty(currSale.CategoryCode) || !currSale.CategoryCode.StartsWith(discountPlan.CategoryCode))
+                        if (string.IsNullOrEmpty(sale.CategoryCode) || !sale.CategoryCode.StartsWith(discountPlan.CategoryCode))
                             continue;
 
-                        vSaleDiscountRate = currSale.OriginalPrice * (maxDiscountRate.Value / 100m);
-                        if (vSaleDiscountRate < currSale.Price)
-                            ComputeFilished(currSale,
-                                        vSaleDiscountRate,
+                        discountPrice = sale.OriginalPrice * (maxDiscountRate.Value / 100m);
+                        if (discountPrice < sale.Price)
+                            ComputeFilished(sale,
+                                        discountPrice,
                                         discountPlan.SheetNo);
                     }
                 }
@@ -127,7 +127,7 @@ namespace MellaFen.Promotion.Pro
             if (!currentSale.AllowPromotion)
                 return false;
 
-            vSaleDiscountRate = 0;
+            discountPrice = 0;
             var currItemDiscountPlans = lstPlan.Where(f => f.RangeFlag == PromotionSheetRangeFlag.Single
                 && f.ModeType == _discountType
                 && f.ItemId == currentSale.ItemId
@@ -138,14 +138,14 @@ namespace MellaFen.Promotion.Pro
                 var discountPlan = currItemDiscountPlans.FirstOrDefault(f => f.WelfareValue == maxDiscountRate);
                 if (discountPlan != null)
                 {
-                    foreach (var currSale in lstSale)
+                    foreach (var sale in lstSale)
                     {
-                        if (!currSale.AllowPromotion || currSale.ItemId != currentSale.ItemId)
+                        if (!sale.AllowPromotion || sale.ItemId != currentSale.ItemId)
                             continue;
-                        vSaleDiscountRate = currSale.OriginalPrice * (discountPlan.WelfareValue / 100m);
-                        if (vSaleDiscountRate < currSale.Price)
-                            ComputeFilished(currSale,
-                                        vSaleDiscountRate,
+                        discountPrice = sale.OriginalPrice * (discountPlan.WelfareValue / 100m);
+                        if (discountPrice < sale.Price)
+                            ComputeFilished(sale,
+                                        discountPrice,
                                         discountPlan.SheetNo);
                     }
                 }

@@ -154,11 +154,11 @@ namespace MellaFen.Promotion.Pro
 
             // If an existing line has the same item, price and sheet, the split quantity is merged
             // into it and the new line is dropped.
-            var lastSale = lstSale.FirstOrDefault(f => f.ItemId == newSale.ItemId && f.Price == newSale.Price && !f.Equals(newSale) && f.DiscountSheetNo == newSale.DiscountSheetNo);
-            if (lastSale != null)
+            var matchingSale = lstSale.FirstOrDefault(f => f.ItemId == newSale.ItemId && f.Price == newSale.Price && !f.Equals(newSale) && f.DiscountSheetNo == newSale.DiscountSheetNo);
+            if (matchingSale != null)
             {
-                lastSale.Qty = lastSale.Qty + newSale.Qty;
-                lastSale.Amount = System.Math.Round(lastSale.Price * lastSale.Qty, 2);
+                matchingSale.Qty = matchingSale.Qty + newSale.Qty;
+                matchingSale.Amount = System.Math.Round(matchingSale.Price * matchingSale.Qty, 2);
                 if (lstSale.Any(f => f.Equals(newSale)))
                 {
                     lstSale.Remove(newSale);
